@@ -1,0 +1,11 @@
+namespace Rentatia.ViewModel
+{
+    /// <summary>
+    /// Whether an offer is a fixed value or a percentage.
+    /// </summary>
+    public enum TipoOferta
+    {
+        Valor,
+        Porcentaje
+    }
+}
