@@ -24,6 +24,7 @@ namespace Rentatia
         public static double lng = 0;
         public static FiltroBusqueda filtro;
         public static string Token = string.Empty;
+        public static IExternalShareService ExternalShareService { get; set; }
 
         public App(bool vieneDeNotific = false)
         {

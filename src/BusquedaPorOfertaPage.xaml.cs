@@ -533,7 +533,7 @@ namespace Rentatia
                 // the slider range and values, and would overwrite SliderMin/SliderMax if they
                 // were set first. If the switch already holds the value, Toggled does not fire and
                 // the current range stays.
-                swPrecio.IsToggled = App.filtro.TipoOferta == TipoOferta.Precio ? false : true;
+                swPrecio.IsToggled = App.filtro.TipoOferta == TipoOferta.Valor ? false : true;
                 RangeSlider.LowerValue = App.filtro.SliderMin;
                 RangeSlider.UpperValue = App.filtro.SliderMax;
                 RangeSliderDistancia.UpperValue = App.filtro.DistanciaEnMts / 1000f;
@@ -615,7 +615,7 @@ namespace Rentatia
                     TipoComida = listTipoComida,
                     Servicio = listServicios,
                     OfertaCerca = swOfertasCerca.IsToggled,
-                    TipoOferta = swPrecio.IsToggled ? TipoOferta.Descuento : TipoOferta.Precio,
+                    TipoOferta = swPrecio.IsToggled ? TipoOferta.Porcentaje : TipoOferta.Valor,
                     DistanciaEnMts = RangeSliderDistancia.UpperValue * 1000,
                 };
                 Navigation.PushAsync(new OfertasFiltradasPage(App.filtro));

@@ -17,7 +17,7 @@ namespace Rentatia
 		public Boolean PinIcon { get; set; }
     }
 
-	class CustomMap : Map
+	public class CustomMap : Map
 	{
 		public List<CustomPin> CustomPins { get; set; }
 

@@ -130,7 +130,7 @@ namespace Rentatia
                 // For an economic deal the price must lie within the slider range, bounds
                 // included; any other deal type keeps only values strictly above the slider
                 // maximum.
-                if (arg.TipoOferta == TipoOferta.ECONOMICA)
+                if (arg.TipoOferta == TipoOferta.Valor)
                 {
                     listOfertas = listOfertas.Where(l => l.OfertaEconomicaValor >= arg.SliderMin && l.OfertaEconomicaValor <= arg.SliderMax).ToList();
                 }

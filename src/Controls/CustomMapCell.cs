@@ -51,7 +51,7 @@ namespace Rentatia.Controls
             CustomImage logo = new CustomImage()
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                Source = Metodos.StringToUriConverter(oferta.ImagenPrincipal.Url),
+                Source = Metodos.StringToUriConverter(oferta.ImagenPrincipal.Url, null),
                 VerticalOptions = LayoutOptions.Center,
                 HeightRequest = 55,
                 WidthRequest = 55,

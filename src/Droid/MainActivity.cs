@@ -6,10 +6,8 @@ using Android.Widget;
 using Rg.Plugins.Popup;
 using Plugin.Permissions;
 using Android.Util;
-using Xamarin.Gms;
 using Android.Gms.Common;
 using Android.Content;
-using Com.Android.DeskClock;
 
 namespace Rentatia.Droid
 { // 2130903111
@@ -46,6 +44,7 @@ namespace Rentatia.Droid
             Acr.UserDialogs.UserDialogs.Init(this);
             Xamarin.FormsMaps.Init(this, bundle);
             ImageCircle.Forms.Plugin.Droid.ImageCircleRenderer.Init();
+            App.ExternalShareService = new ExternalShareService(this);
             // Launch extras, such as those from a tapped notification, tell App it was started
             // with data.
             if (Intent.Extras != null)
