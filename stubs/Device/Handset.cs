@@ -148,6 +148,8 @@ namespace PhoneStub
 
         static T ServiceOf<T>() where T : Android.App.Service
         {
+            // Android starts the app's process for a service too, before any activity has run.
+            try { System.Reflection.Assembly.Load("Rentatia.Droid"); } catch { }
             var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
                 .First(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract);
             return (T)Activator.CreateInstance(type);
