@@ -218,6 +218,8 @@ namespace PhoneStub
             {
                 shownPage?.SendDisappearing();
                 shownPage = top;
+                // As Android's platform marks a page it shows; Forms holds back its alerts until then.
+                if (top != null) top.IsPlatformEnabled = true;
                 top?.SendAppearing();
             }
             if (top != null && Phone.CurrentActivity != null) CreateRenderers(top);
