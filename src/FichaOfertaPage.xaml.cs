@@ -353,7 +353,7 @@ namespace Rentatia
         {
             // The offer id fills the {id} placeholder, giving for example "api/v1/oferta/12".
             var metodo = GETOFERTAIDMETHOD.Replace("{id}", ofertaId.ToString());
-            var Respuesta = await RestService.CallRest(metodo, string.Empty);
+            var Respuesta = await RestService.CallRest(metodo, string.Empty, true);
 
             return JsonConvert.DeserializeObject<OfertaViewModel>(Respuesta);
         }
@@ -559,7 +559,7 @@ namespace Rentatia
         }
         private async void GetTipoComida(int restauranteId)
         {
-            var Respuesta = await RestService.CallRest(GETTIPOCOMIDAMETHOD, string.Empty);
+            var Respuesta = await RestService.CallRest(GETTIPOCOMIDAMETHOD, string.Empty, true);
 
             var model = JsonConvert.DeserializeObject<List<Restaurante_TipoComidaModel>>(Respuesta).Where(o => o.Restaurante.Id == restauranteId).ToList();
 
@@ -643,7 +643,7 @@ namespace Rentatia
 
         private async void GetServicios(int restauranteId)
         {
-            var Respuesta = await RestService.CallRest(GETSERVICIOMETHOD, string.Empty);
+            var Respuesta = await RestService.CallRest(GETSERVICIOMETHOD, string.Empty, true);
 
             var model = JsonConvert.DeserializeObject<List<Restaurante_ServicioModel>>(Respuesta).Where(o => o.Restaurante.Id == restauranteId).ToList();
 
@@ -673,7 +673,7 @@ namespace Rentatia
         }
         private async void GetFormasPago(int restauranteId)
         {
-            var Respuesta = await RestService.CallRest(GETMETODOPAGOMETHOD, string.Empty);
+            var Respuesta = await RestService.CallRest(GETMETODOPAGOMETHOD, string.Empty, true);
 
             var model = JsonConvert.DeserializeObject<List<Restaurante_MetodoPagoModel>>(Respuesta).Where(o => o.Restaurante.Id == restauranteId).ToList();
 
