@@ -236,6 +236,8 @@ namespace PhoneStub
 
         void CreateRenderers(Element element)
         {
+            // As Android's platform does for each page it shows; a page holds its alerts and action sheets until then.
+            if (element is Page page) page.IsPlatformEnabled = true;
             if (element is VisualElement ve && !renderers.TryGetValue(ve, out _))
             {
                 var type = Registrar.Registered.GetHandlerType(ve.GetType());
