@@ -28,6 +28,7 @@ namespace PhoneStub
         readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         Page shownPage;
         static int httpInFlight;
+        static DateTime lastResponse;
         static readonly object listenerLock = new object();
         static bool listening;
 
@@ -50,7 +51,7 @@ namespace PhoneStub
                     ShouldListenTo = source => source.Name == "System.Net.Http",
                     Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
                     ActivityStarted = a => Interlocked.Increment(ref httpInFlight),
-                    ActivityStopped = a => Interlocked.Decrement(ref httpInFlight),
+                    ActivityStopped = a => { lastResponse = DateTime.UtcNow; Interlocked.Decrement(ref httpInFlight); },
                 });
                 listening = true;
             }
@@ -206,7 +207,9 @@ namespace PhoneStub
                 while (quiet < 15 && DateTime.UtcNow < deadline)
                 {
                     Thread.Sleep(20);
-                    quiet = Phone.MainThread.Idle && Volatile.Read(ref httpInFlight) == 0 ? quiet + 1 : 0;
+                    // A reply's continuation reaches the main thread a little after the reply itself.
+                    quiet = Phone.MainThread.Idle && Volatile.Read(ref httpInFlight) == 0
+                        && DateTime.UtcNow - lastResponse > TimeSpan.FromMilliseconds(500) ? quiet + 1 : 0;
                 }
                 OnMain(ShowTopPage);
             }
@@ -240,8 +243,6 @@ namespace PhoneStub
 
         void CreateRenderers(Element element)
         {
-            // As Android's platform does for each page it shows; a page holds its alerts and action sheets until then.
-            if (element is Page page) page.IsPlatformEnabled = true;
             if (element is VisualElement ve && !renderers.TryGetValue(ve, out _))
             {
                 var type = Registrar.Registered.GetHandlerType(ve.GetType());
