@@ -213,10 +213,10 @@ namespace Rentatia
         private string FormatDescuentos(Xamarin.RangeSlider.Common.Thumb thumb, float val) 
         {
             string text = string.Empty;
-            if (thumb == Xamarin.RangeSlider.Common.Thumb.Lower) 
+            if (thumb == Xamarin.RangeSlider.Common.Thumb.Upper) 
             {
-                // Only the lower thumb gets a percentage label. The upper one shows a blank, e.g.
-                // "Más de 20%".
+                // Only the upper thumb, the one shown, gets a percentage label, e.g. "Más de 20%".
+                // The hidden lower one gets a blank.
                 text = string.Format("Más de {0}%", Math.Truncate((decimal)val));
             }
             else 
