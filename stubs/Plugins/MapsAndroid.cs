@@ -54,11 +54,22 @@ namespace Xamarin.Forms.Maps.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<Map> e)
         {
-            if (e.NewElement != null) Control.GetMapAsync(this);
+            if (e.NewElement != null) Control.GetMapAsync(new MapReady(this));
         }
 
-        void IOnMapReadyCallback.OnMapReady(GoogleMap googleMap)
+        /// <summary>The base's own request for the map, so a subclass that asks again with itself as the callback is called once.</summary>
+        class MapReady : IOnMapReadyCallback
         {
+            readonly MapRenderer renderer;
+            public MapReady(MapRenderer renderer) { this.renderer = renderer; }
+            public void OnMapReady(GoogleMap googleMap) => renderer.Ready(googleMap);
+        }
+
+        void IOnMapReadyCallback.OnMapReady(GoogleMap googleMap) => Ready(googleMap);
+
+        void Ready(GoogleMap googleMap)
+        {
+            if (GoogleMap == googleMap) return;
             GoogleMap = googleMap;
             googleMap.CameraIdle += (s, e) => Element?.SetVisibleRegion(new MapSpan(
                 new Position(googleMap.Target.Latitude, googleMap.Target.Longitude), googleMap.LatitudeDegrees, googleMap.LongitudeDegrees));
