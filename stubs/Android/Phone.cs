@@ -122,8 +122,5 @@ namespace AndroidStub
                 activity.Create();
             });
         }
-
-        /// <summary>As Android starts a service: creates it, so the system can call into it.</summary>
-        public static T StartService<T>() where T : Service, new() => new T();
     }
 }
