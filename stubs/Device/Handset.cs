@@ -3,7 +3,7 @@
 // and shows the screen as text, each thing that can be touched numbered.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -46,14 +46,23 @@ namespace PhoneStub
             Phone.LocationOn = false;
             lock (listenerLock)
             {
-                if (!listening) ActivitySource.AddActivityListener(new ActivityListener
-                {
-                    ShouldListenTo = source => source.Name == "System.Net.Http",
-                    Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
-                    ActivityStarted = a => Interlocked.Increment(ref httpInFlight),
-                    ActivityStopped = a => { lastResponse = DateTime.UtcNow; Interlocked.Decrement(ref httpInFlight); },
-                });
+                if (!listening) new HttpRequests();
                 listening = true;
+            }
+        }
+
+        /// <summary>Counts the app's requests from their start until their whole reply is read, just before the app gets it.</summary>
+        sealed class HttpRequests : EventListener
+        {
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                if (e.EventName == "RequestStart") Interlocked.Increment(ref httpInFlight);
+                else if (e.EventName == "RequestStop") { lastResponse = DateTime.UtcNow; Interlocked.Decrement(ref httpInFlight); }
             }
         }
 
@@ -207,8 +216,9 @@ namespace PhoneStub
                 while (quiet < 15 && DateTime.UtcNow < deadline)
                 {
                     Thread.Sleep(20);
-                    // A reply's continuation reaches the main thread a little after the reply itself.
-                    quiet = Phone.MainThread.Idle && Volatile.Read(ref httpInFlight) == 0
+                    // A reply's continuation reaches the main thread a little after the reply itself,
+                    // and work queued for the thread pool may still post to the main thread.
+                    quiet = Phone.MainThread.Idle && Volatile.Read(ref httpInFlight) == 0 && ThreadPool.PendingWorkItemCount == 0
                         && DateTime.UtcNow - lastResponse > TimeSpan.FromMilliseconds(500) ? quiet + 1 : 0;
                 }
                 OnMain(ShowTopPage);
