@@ -58,11 +58,32 @@ namespace Android.App
     {
         public Intent Intent { get; private set; }
         public PendingIntentFlags Flags { get; private set; }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-            => new PendingIntent { Intent = intent, Flags = flags };
+        (int, Type, string) key;
 
-        /// <summary>Starts the activity it holds, as tapping its notification does.</summary>
-        public void Send() => Phone.StartActivity(Intent);
+        /// <summary>
+        /// As on Android: while one is pending for the same request code and intent (extras aside), that one is
+        /// handed back, with the new intent's extras only under UpdateCurrent.
+        /// </summary>
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            var key = (requestCode, intent.Component, intent.Action);
+            lock (Phone.PendingIntents)
+            {
+                if (!Phone.PendingIntents.TryGetValue(key, out var pending))
+                    Phone.PendingIntents[key] = pending = new PendingIntent { Intent = intent, Flags = flags, key = key };
+                else if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
+                    pending.Intent = intent;
+                return pending;
+            }
+        }
+
+        /// <summary>Starts the activity it holds, as tapping its notification does; a OneShot one is then gone.</summary>
+        public void Send()
+        {
+            if ((Flags & PendingIntentFlags.OneShot) != 0)
+                lock (Phone.PendingIntents) Phone.PendingIntents.Remove(key);
+            Phone.StartActivity(Intent);
+        }
     }
 
     public class Notification

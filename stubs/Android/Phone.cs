@@ -65,7 +65,7 @@ namespace AndroidStub
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try { action(); }
-                catch (Exception e) { Console.Error.WriteLine("main thread: " + e); }
+                catch (Exception e) { Console.Error.WriteLine("main thread: " + e); Phone.Crash(); }
                 finally { Interlocked.Decrement(ref busy); }
             }
         }
@@ -81,6 +81,7 @@ namespace AndroidStub
         public static readonly List<string> SystemScreens = new List<string>();
         public static readonly List<Xamarin.Forms.Page> Popups = new List<Xamarin.Forms.Page>();
         public static readonly Dictionary<int, SystemNotification> Notifications = new Dictionary<int, SystemNotification>();
+        public static readonly Dictionary<(int, Type, string), PendingIntent> PendingIntents = new Dictionary<(int, Type, string), PendingIntent>();
         public static string LoadingText;
         public static Activity CurrentActivity;
         public static MainThread MainThread = new MainThread();
@@ -88,6 +89,16 @@ namespace AndroidStub
         public static void ShowDialog(string title, string message, string[] buttons, Action<string> answer)
         {
             lock (Dialogs) Dialogs.Add(new Dialog { Title = title, Message = message, Buttons = buttons, Answer = answer });
+        }
+
+        /// <summary>As Android does when the app leaves an exception uncaught on its main thread: the app stops and the system says so.</summary>
+        public static void Crash()
+        {
+            CurrentActivity = null;
+            LoadingText = null;
+            lock (Popups) Popups.Clear();
+            lock (Dialogs) Dialogs.Clear();
+            ShowDialog(null, "Rentatia has stopped", new[] { "Close app" }, _ => { });
         }
 
         /// <summary>Shows a system screen over the app (dialer, browser, share sheet) until back is pressed.</summary>

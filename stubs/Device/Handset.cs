@@ -41,6 +41,7 @@ namespace PhoneStub
             lock (Phone.SystemScreens) Phone.SystemScreens.Clear();
             lock (Phone.Popups) Phone.Popups.Clear();
             lock (Phone.Notifications) Phone.Notifications.Clear();
+            lock (Phone.PendingIntents) Phone.PendingIntents.Clear();
             Phone.LoadingText = null;
             Phone.CurrentActivity = null;
             Phone.LocationOn = false;
