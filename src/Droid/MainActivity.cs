@@ -37,6 +37,7 @@ namespace Rentatia.Droid
             // The toolbar resource has to be set before base.OnCreate, which inflates it.
             ToolbarResource = Resource.Layout.Toolbar;
             base.OnCreate(bundle);
+            instance = this;
             // Plugins are set up before LoadApplication so the pages can use them from the start.
             Popup.Init(this, bundle);
             global::Xamarin.Forms.Forms.Init(this, bundle);

@@ -16,9 +16,9 @@ namespace FCMClient
         public override void OnMessageReceived(RemoteMessage message)
         {
             Log.Debug(TAG, "OnMessageReceived");
-            // GetNotification is used for both title and body, so this runs only for messages that
-            // carry a notification part.
-            SendNotification(message.GetNotification().Title, message.GetNotification().Body,message.Data);
+            // A data-only message has no notification part; it is still shown, without title and
+            // body, so its data reaches MainActivity.
+            SendNotification(message.GetNotification()?.Title, message.GetNotification()?.Body,message.Data);
         }
 
         // Every data entry is copied onto the launch intent as a string extra, so MainActivity can
@@ -34,9 +34,9 @@ namespace FCMClient
             }
            
             // Request code 0 and OneShot: the intent can be sent only once, and every notification
-            // shares this request code.
+            // shares this request code, so UpdateCurrent gives a pending one this message's extras.
             var pendingIntent = PendingIntent.GetActivity(this, 0, intent, 
-                PendingIntentFlags.OneShot);
+                PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var defaultSoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
             var notificationBuilder = new Notification.Builder(this)

@@ -97,10 +97,11 @@ namespace Rentatia.Droid.Renderers
 
             // map is assigned in OnMapReady, so it is still null if an element is swapped out
             // before the map was ready.
-            if (e.OldElement != null)
+            if (e.OldElement != null && map != null)
             {
                 // Unsubscribe
                 map.InfoWindowClick -= OnInfoWindowClick;
+                map.MarkerClick -= Map_MarkerClick;
             }
 
             if (e.NewElement != null)
@@ -278,7 +279,7 @@ namespace Rentatia.Droid.Renderers
         /// </summary>
         void SetPinIcon(GoogleMap.MarkerClickEventArgs e, CustomPin customPin)
         {
-            if (customPin.Ofertas != null)
+            if (customPin?.Ofertas != null)
             {
                 if (!multiplePin.ContainsKey(customPin.Ofertas[0].RestauranteOferta.Id))
                 {
