@@ -17,8 +17,8 @@ namespace Rentatia
             // A null context leaves the previous View in place.
             if (BindingContext != null)
             {
-                // Any failure while building is written to the console and the cell keeps whatever
-                // View it had before.
+                // Any failure while building is written to the console and the cell shows an empty
+                // row, not the View it had before.
                 try
                 {
                     View = BuildRow((OfertaViewModel)BindingContext);
@@ -26,6 +26,7 @@ namespace Rentatia
                 catch (Exception ex)
                 {
                     System.Console.WriteLine(ex.Message);
+                    View = new StackLayout();
                 }
             }
         }
@@ -94,14 +95,15 @@ namespace Rentatia
                     }
                     else
                     {
-                        // Adding a favourite sends only the offer Id and the current user Id.
+                        // Adding a favourite sends only the offer Id and the current user Id. The
+                        // heart turns on first, so a tap while the post runs does not post again.
+                        favorito.Source = "icon_heart_on.png";
                         await Helper.PostFavorito(new FavoritosViewModel
                         {
                             DeleteMark = false,
                             Oferta = new OfertaViewModel { Id = (int)((TappedEventArgs)e).Parameter },
                             Usuario = new UsuarioViewModel { Id = App.UsuarioId }
                         });
-                        favorito.Source = "icon_heart_on.png";
                         // After posting, the favourites are reloaded so App.ofertaFavList has the
                         // new entry for a later tap to remove.
                         await Helper.ActualizarFavoritos();
@@ -144,8 +146,10 @@ namespace Rentatia
             // The price text is split on "<br>" with empty parts dropped. The first part fills the
             // first line, the second part the second line, and any further parts are not shown.
             // Example: "<s>20€</s><br>15€" gives ["<s>20€</s>", "15€"]: 20€ struck through in
-            // lilac above a white 15€.
+            // lilac above a white 15€. Text with no part gives one empty line.
             var desc = ((OfertaViewModel)oferta).OfertaEconomica.Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
+            if (desc.Length == 0)
+                desc = new[] { string.Empty };
             StackLayout stackPrice = new StackLayout
             {
                 Spacing = 0,

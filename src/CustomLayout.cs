@@ -74,9 +74,11 @@ namespace Rentatia
             String[] splitters = { "<br>" };
             // OfertaEconomica holds one or two prices separated by "<br>", each possibly wrapped
             // in <s></s> to mark a crossed-out price; empty pieces are dropped. For example
-            // "<s>20€</s><br>15€" gives a struck "20€" above "15€". prices[0] is read below, so a
-            // string that is empty or only separators leaves nothing to index.
+            // "<s>20€</s><br>15€" gives a struck "20€" above "15€". A string that is empty or only
+            // separators gives one empty price, so prices[0] below is always there.
             var prices = oferta.OfertaEconomica.Split(splitters, StringSplitOptions.RemoveEmptyEntries);
+            if (prices.Length == 0)
+                prices = new[] { string.Empty };
 
             var pricerestLabelLayout = new StackLayout()
             {

@@ -161,6 +161,7 @@ namespace Rentatia
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                UserDialogs.Instance.HideLoading();
                 return false;
             }
         }
@@ -188,6 +189,7 @@ namespace Rentatia
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                UserDialogs.Instance.HideLoading();
                 return false;
             }
         }

@@ -11,8 +11,8 @@ namespace Rentatia.Controls
     public class CustomMapCell : ViewCell
     {
         /// <summary>
-        /// The row is rebuilt on every new binding context; a failure is only written to the
-        /// console and leaves the previous view in place.
+        /// The row is rebuilt on every new binding context; a failure is written to the console
+        /// and leaves an empty row, not the previous offer's.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
@@ -28,6 +28,7 @@ namespace Rentatia.Controls
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
+                    View = new StackLayout();
                 }
 
             }
@@ -173,9 +174,11 @@ namespace Rentatia.Controls
 
             string[] valoresOfertas;
             string[] sep = { "<br>" };
-            // Empty pieces are dropped, so "<br>20%" yields one line; an empty string gives no
-            // parts and index 0 throws.
+            // Empty pieces are dropped, so "<br>20%" yields one line; an empty string gives one
+            // empty line.
             valoresOfertas = oferta.OfertaEconomica.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+            if (valoresOfertas.Length == 0)
+                valoresOfertas = new[] { string.Empty };
             var value1 = new CustomLabel
             {
 
