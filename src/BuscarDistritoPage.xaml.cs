@@ -30,7 +30,8 @@ namespace Rentatia
             backGesture.Tapped += delegate { Navigation.PopAsync(); };
             imgBack.GestureRecognizers.Add(backGesture);
             // The continuation runs off the UI thread, so the list is assigned and shown through
-            // BeginInvokeOnMainThread.
+            // BeginInvokeOnMainThread. It runs only when the request succeeded; after a failed one
+            // the list stays empty.
             GetRestaurantes().ContinueWith(p =>
             {
                 Device.BeginInvokeOnMainThread(() =>
@@ -42,7 +43,7 @@ namespace Rentatia
                     listSearch.ItemsSource = listaDatos;
                 });
 
-            });
+            }, TaskContinuationOptions.OnlyOnRanToCompletion);
 
             entrySearch.TextChanged += Search_TextChanged;
         }

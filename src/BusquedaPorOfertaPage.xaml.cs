@@ -227,15 +227,21 @@ namespace Rentatia
         }
 
         /// <summary>
-        /// Both loaders are started without being awaited. They run concurrently and each appends
-        /// its controls when its response arrives.
+        /// Both loaders run concurrently and each appends its controls when its response arrives.
+        /// The loading dialog stays until both are done, and a failure is shown as an alert.
         /// </summary>
         async void GetData()
         {
             UserDialogs.Instance.ShowLoading("Cargando...");
 
-            GetTipoComida();
-            GetServicios();
+            try
+            {
+                await System.Threading.Tasks.Task.WhenAll(GetTipoComida(), GetServicios());
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Errores", ex.Message, "OK");
+            }
 
             UserDialogs.Instance.HideLoading();
         }
@@ -382,7 +388,7 @@ namespace Rentatia
             return detalles;
         }
 
-        async void GetServicios()
+        async System.Threading.Tasks.Task GetServicios()
         {
             var serviciosList = (await RestService.CallRest(GETSERVICIOMETHOD, string.Empty, true));
             var allServicios = JsonConvert.DeserializeObject<List<ServicioViewModel>>(serviciosList).ToList();
@@ -449,7 +455,7 @@ namespace Rentatia
             stackServicios.Children.Add(stackCont2);
         }
 
-        async void GetTipoComida()
+        async System.Threading.Tasks.Task GetTipoComida()
         {            
             int count = 0;
             var tiposList = (await RestService.CallRest(GETTIPOCOMIDAMETHOD, string.Empty, true));
@@ -542,10 +548,10 @@ namespace Rentatia
                 entrySearch.Text = App.filtro.TextoBusqueda;
                 ciudad = App.filtro.Ciudad;
                 distrito = App.filtro.Distrito;
-                // The saved filter's lists are used directly, not copied. Later taps add to or
-                // remove from App.filtro's lists as well.
-                listTipoComida = App.filtro.TipoComida;
-                listServicios = App.filtro.Servicio;
+                // The saved filter's lists are copied, so later taps change the saved search only
+                // when it is applied again.
+                listTipoComida = new List<int>(App.filtro.TipoComida);
+                listServicios = new List<int>(App.filtro.Servicio);
                 // Both loaders append new rows instead of replacing them, so the old rows are
                 // removed first. The icons are then rebuilt with the restored selections shown as
                 // checked.
@@ -604,7 +610,8 @@ namespace Rentatia
         private void btnApply_Clicked(object sender, EventArgs e)
         {
                 // Empty or null text fields are stored as empty strings. The distance in km is
-                // stored in metres: 10 → 10000.
+                // stored in metres: 10 → 10000. The selections are copied, so later taps leave the
+                // saved search as it is.
                 App.filtro = new FiltroBusqueda
                 {
                     Ciudad = string.IsNullOrEmpty(ciudad) ? string.Empty : ciudad,
@@ -612,8 +619,8 @@ namespace Rentatia
                     TextoBusqueda = string.IsNullOrEmpty(entrySearch.Text) ? string.Empty : entrySearch.Text,
                     SliderMax = RangeSlider.UpperValue,
                     SliderMin = RangeSlider.LowerValue,
-                    TipoComida = listTipoComida,
-                    Servicio = listServicios,
+                    TipoComida = new List<int>(listTipoComida),
+                    Servicio = new List<int>(listServicios),
                     OfertaCerca = swOfertasCerca.IsToggled,
                     TipoOferta = swPrecio.IsToggled ? TipoOferta.Porcentaje : TipoOferta.Valor,
                     DistanciaEnMts = RangeSliderDistancia.UpperValue * 1000,

@@ -32,9 +32,17 @@ namespace Rentatia
 
 		async Task RefreshList()
 		{
-			UserDialogs.Instance.ShowLoading("Cargando...");
+			// RefreshFavoritos shows and hides the loading dialog itself, so this one comes after it.
 			await RefreshFavoritos();
-			listaDatos = await GetRestaurantes();
+			UserDialogs.Instance.ShowLoading("Cargando...");
+			try
+			{
+				listaDatos = await GetRestaurantes();
+			}
+			catch (Exception ex)
+			{
+				await DisplayAlert("Errores", ex.Message, "OK");
+			}
 			// Clearing the source first makes the list rebind even when the new list has equal
 			// contents; the same null-then-assign pattern is used for every refresh below.
 			listSearch.ItemsSource = null;
@@ -200,8 +208,9 @@ namespace Rentatia
 					// assigns the rest.
 					fav.Usuario.Id = App.UsuarioId;
 
-					await Helper.PostFavorito(fav);
+					// The heart turns on before the post, so a tap while it runs does not post again.
 					logoFav.Source = "icon_heart_on.png";
+					await Helper.PostFavorito(fav);
 					// vuelve a leer favoritos del server
 					await Helper.ActualizarFavoritos();
 				}

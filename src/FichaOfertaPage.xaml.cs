@@ -22,6 +22,7 @@ namespace Rentatia
         public static FichaOfertaPage fichaofertaPageInstance;
         List<HorarioViewModel> horariosOferta;
         List<ImagenAppViewModel> imagenes;
+        string webRestaurante;
         #region GetMethods
 
         const string GETMAPPOINTMETHOD = "api/v1/oferta";
@@ -48,7 +49,14 @@ namespace Rentatia
         {
             UserDialogs.Instance.ShowLoading("Cargando...");	
 
-            await GetData(ofertaId);		
+            try
+            {
+                await GetData(ofertaId);
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Errores", ex.Message, "OK");
+            }
 
             // The static instance is set only after the data has been loaded into this page.
             fichaofertaPageInstance = this;
@@ -76,11 +84,11 @@ namespace Rentatia
             {
                 try
                 {
-                    // A scheme is added when the text has none. Because the check looks for
-                    // "http", "https" addresses are also left unchanged. The label may hold the
-                    // 28-character truncated text, which is what gets opened. Errors are written
-                    // to the console only.
-                    Device.OpenUri(new Uri(!lblWeb.Text.Contains("http") ? string.Format("http://{0}", lblWeb.Text) : lblWeb.Text));
+                    // A scheme is added when the address has none. Because the check looks for
+                    // "http", "https" addresses are also left unchanged. The whole address is
+                    // opened, not the label's 28-character truncated text. Errors are written to
+                    // the console only.
+                    Device.OpenUri(new Uri(!webRestaurante.Contains("http") ? string.Format("http://{0}", webRestaurante) : webRestaurante));
                 }
                 catch (Exception ex)
                 {
@@ -160,9 +168,10 @@ namespace Rentatia
         }
         private void tapDiaCerrado_Tapped(object sender, EventArgs e)
         {
-            // Tapping a closed day clears the hours and marks it as selected in purple.
-            LimpiaDias();
+            // Tapping a closed day clears the hours and marks it as selected in purple. The
+            // closed text stays only when LimpiaDias finds no hours for today.
             lblAbiertoAhora.Text = "Este local esta cerrado ahora mismo.";
+            LimpiaDias();
             lblHorarioDetalle.Text = string.Empty;
             ((CustomLabel)sender).BgColor = Color.FromHex("#794EC4");
             ((CustomLabel)sender).TextColor = Color.FromHex("#ffffff");
@@ -184,6 +193,7 @@ namespace Rentatia
             lblTiempo.Text = Helper.ObtenerTiempoOferta(oferta.FechaOferta, oferta.TiempoLimite);
             //Web
             lblWeb.Text = oferta.RestauranteOferta.Web.Length > 28 ? oferta.RestauranteOferta.Web.Substring(0, 28) + "..." : oferta.RestauranteOferta.Web;
+            webRestaurante = oferta.RestauranteOferta.Web;
             //Teléfono
             lblTelefono.Text = oferta.RestauranteOferta.Telefono;
             //Cómo participar
@@ -224,6 +234,8 @@ namespace Rentatia
             //Precios
             //Añado a la ficha los precios parseados por el tag de salto de linea <br> con dos <Label> donde si es <s> lo tacho (Aplicable a cada capa)
             var splitOfertaEconomica = oferta.OfertaEconomica.Split(saltos, StringSplitOptions.RemoveEmptyEntries);
+            if (splitOfertaEconomica.Length == 0)
+                splitOfertaEconomica = new[] { string.Empty };
 
             StackLayout stackFrameOferta = new StackLayout();
             stackFrameOferta.Spacing = 0;
@@ -232,8 +244,7 @@ namespace Rentatia
             CustomLabel lblOferta = new CustomLabel();
             // The first line is the offer and the optional second line is the price. The text
             // wrapped in <s></s> is shown struck through in a lighter colour, with the tags
-            // removed. This needs OfertaEconomica to have at least one non-empty line, or the [0]
-            // index throws.
+            // removed. An OfertaEconomica with no non-empty line gives one empty line.
             lblOferta.Text = splitOfertaEconomica[0].Replace("<s>", "").Replace("</s>", "");
             lblOferta.FontFamily = "Montserrat-Bold";
             lblOferta.TextColor = splitOfertaEconomica[0].Contains("<s>") ? Color.FromHex("#8B7DDD") : Color.White;
@@ -291,9 +302,9 @@ namespace Rentatia
 
             //Incio variables del RestauranteModel
             imgRestaurante.Source = new UriImageSource { Uri = new Uri(oferta.RestauranteOferta.ImagenPrincipal.Url), CachingEnabled = true, CacheValidity = new TimeSpan(7, 0, 0, 0) };
-            // These three loaders are async void and are not awaited. Each one fills its section
-            // after GetData has returned. Each one downloads every record and keeps only those for
-            // this restaurant.
+            // These three loaders are not awaited. Each one fills its section after GetData has
+            // returned, and one that fails leaves its section empty. Each one downloads every
+            // record and keeps only those for this restaurant.
             GetTipoComida(oferta.RestauranteOferta.Id);
             GetServicios(oferta.RestauranteOferta.Id);
             GetFormasPago(oferta.RestauranteOferta.Id);
@@ -557,7 +568,7 @@ namespace Rentatia
                 }
             }
         }
-        private async void GetTipoComida(int restauranteId)
+        private async Task GetTipoComida(int restauranteId)
         {
             var Respuesta = await RestService.CallRest(GETTIPOCOMIDAMETHOD, string.Empty, true);
 
@@ -641,7 +652,7 @@ namespace Rentatia
             stackTipocomida.Children.Add(secondStackHorizontal);
         }
 
-        private async void GetServicios(int restauranteId)
+        private async Task GetServicios(int restauranteId)
         {
             var Respuesta = await RestService.CallRest(GETSERVICIOMETHOD, string.Empty, true);
 
@@ -671,7 +682,7 @@ namespace Rentatia
             if (model.Count > 0)
                 stackServicios.Children.Add(iconsStackLayout);
         }
-        private async void GetFormasPago(int restauranteId)
+        private async Task GetFormasPago(int restauranteId)
         {
             var Respuesta = await RestService.CallRest(GETMETODOPAGOMETHOD, string.Empty, true);
 

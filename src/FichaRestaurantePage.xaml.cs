@@ -15,6 +15,7 @@ namespace Rentatia
 	public partial class FichaRestaurantePage : CustomBasePage
 	{
         List<HorarioViewModel> horariosRestaurante;
+        string webRestaurante;
         const string GETOFERTAMETHOD = "api/v1/oferta";
         const string GETRESTAURANTEMETHOD = "api/v1/restaurante";
         const string GETRESTAURANTEIDMETHOD = "api/v1/restaurante/{id}";
@@ -51,14 +52,21 @@ namespace Rentatia
 
         /// <summary>
         /// GetData runs before GetOfertas, so the restaurant fields and schedule are filled before
-        /// the offer sections are added. The loading dialog stays up until all the tap handlers are
-        /// attached.
+        /// the offer sections are added. A failed load is shown as an alert. The loading dialog
+        /// stays up until all the tap handlers are attached.
         /// </summary>
         private async Task Init(int restauranteId)
         {
             UserDialogs.Instance.ShowLoading("Cargando...");
-            await GetData(restauranteId);
-            await GetOfertas(restauranteId);
+            try
+            {
+                await GetData(restauranteId);
+                await GetOfertas(restauranteId);
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Errores", ex.Message, "OK");
+            }
 
             var tapInfo = new TapGestureRecognizer();
             tapInfo.Tapped += (s, e) =>
@@ -80,7 +88,8 @@ namespace Rentatia
             {
                 try
                 {
-                    Device.OpenUri(new Uri((lblWeb.Text.Contains("http")) ? lblWeb.Text : string.Format("http://{0}", lblWeb.Text)));
+                    // The whole address is opened, not the label's truncated text.
+                    Device.OpenUri(new Uri((webRestaurante.Contains("http")) ? webRestaurante : string.Format("http://{0}", webRestaurante)));
                 }
                 catch (Exception ex)
                 {
@@ -217,14 +226,14 @@ namespace Rentatia
         }
 
         /// <summary>
-        /// Marks a tapped closed day: it clears the day colours, shows the closed text and removes
-        /// the hours detail.
+        /// Marks a tapped closed day: it clears the day colours and removes the hours detail. The
+        /// closed text stays only when LimpiaDias finds no hours for today.
         /// </summary>
         void tapDiaCerrado_Tapped(object sender, EventArgs e)
         {
-            LimpiaDias();
-
             lblAbiertoAhora.Text = "Este local esta cerrado ahora mismo.";
+
+            LimpiaDias();
             lblHorarioDetalle.Text = string.Empty;
             ((CustomLabel)sender).BgColor = Color.FromHex("#794EC4");
             ((CustomLabel)sender).TextColor = Color.FromHex("#ffffff");
@@ -339,10 +348,11 @@ namespace Rentatia
             lblDescripcion.Text = restaurante.Descripcion;
             lblDireccion.Text = restaurante.Ciudad_Distrito;
             lblWeb.Text = (restaurante.Web.Length > 28) ? restaurante.Web.Substring(0, 28) + "..." : restaurante.Web;
+            webRestaurante = restaurante.Web;
             lblTelefono.Text = restaurante.Telefono;
             imgRestaurante.Source = new UriImageSource() { Uri = new Uri(restaurante.ImagenPrincipal.Url), CachingEnabled = true, CacheValidity = TimeSpan.FromDays(7) };
-            // These three loaders are async void and are not awaited, so their sections fill in
-            // after GetData returns.
+            // These three loaders are not awaited, so their sections fill in after GetData
+            // returns; one that fails leaves its section empty.
             GetTipoComida(restaurante.Id);
             GetServicios(restaurante.Id);
             GetFormasPago(restaurante.Id);
@@ -555,7 +565,7 @@ namespace Rentatia
         /// <summary>
         /// Food types are shown as framed chips, two per row.
         /// </summary>
-        async void GetTipoComida(int restauranteId)
+        async Task GetTipoComida(int restauranteId)
         {
             var dattipo = await RestService.CallRest(GETTIPOCOMIDAMETHOD, string.Empty, true);
             var tipoComidaRest = JsonConvert.DeserializeObject<List<Restaurante_TipoComidaModel>>(dattipo).Where(o => o.Restaurante.Id == restauranteId).ToList();
@@ -632,7 +642,7 @@ namespace Rentatia
         /// Service icons are placed in a single horizontal row. The row is added only when there is
         /// at least one service.
         /// </summary>
-        async void GetServicios(int restauranteId)
+        async Task GetServicios(int restauranteId)
         {
             var servrest = await RestService.CallRest(GETSERVICIOMETHOD, string.Empty, true);
             var servicios = JsonConvert.DeserializeObject<List<Restaurante_ServicioModel>>(servrest).Where(o => o.Restaurante.Id == restauranteId).ToList();
@@ -660,7 +670,7 @@ namespace Rentatia
         /// Payment icons are cached for 7 days, like the main photo. The row is added only when
         /// there is at least one method.
         /// </summary>
-        async void GetFormasPago(int restauranteId)
+        async Task GetFormasPago(int restauranteId)
         {
             var pagrest = await RestService.CallRest(GETMETODOPAGOMETHOD, string.Empty, true);
             var pagos = JsonConvert.DeserializeObject<List<Restaurante_MetodoPagoModel>>(pagrest).Where(o => o.Restaurante.Id == restauranteId).ToList();

@@ -167,9 +167,11 @@ namespace Rentatia
                     }
                 }
 
-                UserDialogs.Instance.ShowLoading("Cargando...");
-
+                // RefreshFavoritos shows and hides the loading dialog itself, so this one comes
+                // after it and stays up while the offers are fetched.
                 await RefreshFavoritos();
+
+                UserDialogs.Instance.ShowLoading("Cargando...");
 
                 running = true;
 

@@ -87,10 +87,9 @@ namespace Rentatia
                     result = result.Where(v => v.TiempoLimite > DateTime.Now).ToList();
                     foreach (OfertaViewModel offer in result)
                     {
-                        // Offers are grouped into pins by restaurant name, not by Id. Two
-                        // restaurants with the same name share one pin at the first one's
-                        // position.
-                        if (!customPinList.Any(p => p.Id == offer.RestauranteOferta.Nombre))
+                        // Offers are grouped into pins by restaurant Id, so two restaurants with
+                        // the same name each get a pin at their own position.
+                        if (!customPinList.Any(p => p.Ofertas[0].RestauranteOferta.Id == offer.RestauranteOferta.Id))
                         {
                             customPinList.Add(new CustomPin
                             {
@@ -107,7 +106,7 @@ namespace Rentatia
                         }
                         else
                         {
-                            customPinList.First(p => p.Id == offer.RestauranteOferta.Nombre).Ofertas.Add(offer);
+                            customPinList.First(p => p.Ofertas[0].RestauranteOferta.Id == offer.RestauranteOferta.Id).Ofertas.Add(offer);
                         }
 
                     }

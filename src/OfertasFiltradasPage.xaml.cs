@@ -165,7 +165,7 @@ namespace Rentatia
             }
             catch (Exception x)
             {
-                Console.WriteLine(x.Message);
+                await DisplayAlert("Errores", x.Message, "OK");
             }
             finally
             {
@@ -209,9 +209,9 @@ namespace Rentatia
         {
             double theta = lon1 - lon2;
             double dist = Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2)) + Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta));
-            // Rounding can push the cosine slightly above 1 for identical points, and Acos then
-            // returns NaN.
-            dist = Math.Acos(dist);
+            // Rounding can push the cosine slightly above 1 for identical points, so it is capped
+            // at 1, where Acos gives 0 instead of NaN.
+            dist = Math.Acos(Math.Min(dist, 1));
             dist = rad2deg(dist);
             // Converts degrees of arc to miles: 60 nautical miles per degree times 1.1515 statute
             // miles per nautical mile, so one degree is about 69.09 miles.

@@ -124,6 +124,14 @@ namespace Rentatia
 
                 var restaurantes = await this.GetRestaurantes();
 
+                // A tab picked while this load waited gets the page, and a second load of this tab
+                // replaces the grid instead of adding another one.
+                if (currTab != 1)
+                {
+                    return;
+                }
+                layout.Children.Clear();
+
                 int row = 0;
                 int col = 0;
 
@@ -288,7 +296,7 @@ namespace Rentatia
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine(ex.Message);
+                await this.DisplayAlert("Errores", ex.Message, "OK");
             }
             finally
             {
@@ -324,6 +332,13 @@ namespace Rentatia
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
                 var ofertas = await this.GetOfertas();
+
+                // As for restaurants: only the tab picked last shows its grid, and only once.
+                if (currTab == 1)
+                {
+                    return;
+                }
+                layout.Children.Clear();
 
                 // Compared against local device time. A deal is dropped once TiempoLimite is at or
                 // before now.
@@ -435,9 +450,13 @@ namespace Rentatia
 
                         // Splits the price text at "<br>", dropping empty pieces. A segment
                         // containing "<s>" is shown struck through in the lighter colour, with the
-                        // tags removed. If OfertaEconomica has no non-empty piece, reading index 0
-                        // throws; the catch then ends the whole rebuild and no grid is added.
+                        // tags removed. An OfertaEconomica with no non-empty piece gives one empty
+                        // piece.
                         var ofertaSplited = r.OfertaEconomica.Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
+                        if (ofertaSplited.Length == 0)
+                        {
+                            ofertaSplited = new[] { string.Empty };
+                        }
 
                         var labelNew = new CustomLabel
                         {
@@ -542,7 +561,7 @@ namespace Rentatia
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine(ex.Message);
+                await this.DisplayAlert("Errores", ex.Message, "OK");
             }
             finally
             {
