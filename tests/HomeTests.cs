@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using AndroidStub;
 using Newtonsoft.Json.Linq;
 using Rentatia.Utils;
 using Rentatia.ViewModel;
@@ -62,12 +63,9 @@ namespace Rentatia.Tests
         public void HomeFetchesAgainEachMinuteAndSaysWhenThereAreNoOffers()
         {
             using (var s = new PhoneSession())
-            using (var empty = new TcpListener(IPAddress.Loopback, 0))
             {
                 Assert.Contains("Leche de tigre", s.StartHome());
-                empty.Start();
-                AnswerEmptyLists(empty);
-                HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)empty.LocalEndpoint).Port);
+                s.FakeBackend(_ => "[]");
                 var screen = s.Run("wait 61", "screen");
                 Assert.Contains("No hay resultados", screen);
                 Assert.DoesNotContain("Leche de tigre", screen);
@@ -101,6 +99,13 @@ namespace Rentatia.Tests
                 Assert.Contains("<image icon_heart_off.png>", screen);
                 Assert.EndsWith("icon_heart_menu.png>", screen);
                 Assert.Empty(Favourites());
+
+                // With no network, a failed add or remove takes its loading dialog down again.
+                PhoneSession.BackendDown();
+                Assert.False(Helper.PostFavorito(new FavoritosViewModel { Oferta = new OfertaViewModel { Id = 105 }, Usuario = new UsuarioViewModel { Id = App.UsuarioId } }).Result);
+                Assert.Null(Phone.LoadingText);
+                Assert.False(Helper.DeleteFavorito(1).Result);
+                Assert.Null(Phone.LoadingText);
             }
         }
 
@@ -127,6 +132,29 @@ namespace Rentatia.Tests
 
                 screen = s.Run("marker " + sushi, "screen");
                 Assert.Contains("== FichaOfertaPage", s.Run("tap " + RowOf(screen, "Barco de sushi"), "screen"));
+
+                // A renderer handed a new map before the first one is ready.
+                Exception error = null;
+                Phone.MainThread.Send(_ =>
+                {
+                    try
+                    {
+                        var renderer = new Rentatia.Droid.Renderers.CustomMapRenderer(Phone.CurrentActivity);
+                        renderer.SetElement(new CustomMap());
+                        renderer.SetElement(new CustomMap());
+                    }
+                    catch (Exception e) { error = e; }
+                }, null);
+                Assert.Null(error);
+
+                // Two restaurants of the same name, each with an offer, get a marker each.
+                string Offer(int id, string lat) => "{\"Id\":" + id + ",\"Cabecera\":\"Menú\",\"OfertaEconomica\":\"S/. 10\",\"FechaOferta\":\"2000-01-01T00:00:00\",\"Duracion\":1000000,"
+                    + "\"ImagenPrincipal\":{\"Url\":\"http://rentatia.example/images/a.jpg\"},\"RestauranteOferta\":{\"Id\":" + id + ",\"Nombre\":\"La Sazón\",\"Latitud\":" + lat + ",\"Longitud\":-77.03}}";
+                screen = s.Run("back", "back", "screen");
+                s.FakeBackend(_ => "[" + Offer(91, "-12.123") + "," + Offer(92, "-12.13") + "]");
+                screen = s.Run("tap " + PhoneSession.NumberNear(screen, "icon_buscar_oferta_map.png"), "screen");
+                Assert.Equal(new[] { "pin_miscelanea", "pin_restaurantes_normal", "pin_restaurantes_normal" },
+                    Regex.Matches(screen, @"marker +\((\w+)\)").Select(m => m.Groups[1].Value));
             }
         }
 
@@ -175,19 +203,5 @@ namespace Rentatia.Tests
 
         /// <summary>All favourites on the backend.</summary>
         static JArray Favourites() => JArray.Parse(new HttpClient().GetStringAsync("http://rentatia.example/api/v1/favoritos").Result);
-
-        /// <summary>A backend that answers every request with an empty list.</summary>
-        static void AnswerEmptyLists(TcpListener listener) => Task.Run(async () =>
-        {
-            while (true)
-                using (var client = await listener.AcceptTcpClientAsync())
-                using (var stream = client.GetStream())
-                {
-                    var reader = new StreamReader(stream);
-                    while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
-                    var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: 2\r\nConnection: close\r\n\r\n[]");
-                    await stream.WriteAsync(answer, 0, answer.Length);
-                }
-        });
     }
 }

@@ -71,6 +71,46 @@ namespace Rentatia.Tests
         }
 
         [Fact]
+        public void LongWebAddressesOpenWhole()
+        {
+            using (var s = new PhoneSession())
+            {
+                const string Web = "== system: Browser: http://www.barrancobello.example/reservas";
+                var ficha = s.Run("tap " + Row(s.StartHome(), "Pizza familiar"), "screen");
+                Assert.Contains("http://www.barrancobello.exa...", ficha);
+                Assert.Contains(Web, s.Run("tap " + PhoneSession.NumberNear(ficha, "barrancobello"), "screen"));
+                var restaurante = s.Run("back", "tap " + PhoneSession.NumberNear(ficha, "Ver todas las ofertas"), "screen");
+                restaurante = s.Run("tap " + PhoneSession.NumberNear(restaurante, "icon_mas_info_off.png"), "screen");
+                Assert.Contains(Web, s.Run("tap " + PhoneSession.NumberNear(restaurante, "barrancobello"), "screen"));
+            }
+        }
+
+        [Fact]
+        public void OfferDetailWithFailingSectionsOrOfferStillShowsAndSaysSo()
+        {
+            using (var s = new PhoneSession())
+            {
+                var home = s.StartHome();
+                var oferta = new HttpClient().GetStringAsync("http://rentatia.example/api/v1/oferta/105").Result;
+                // Only the offer itself comes back; food types, services and payment methods fail.
+                s.FakeBackend(line => line.Contains("/api/v1/oferta/105") ? oferta : null);
+                var ficha = s.Run("tap " + Row(home, "Leche de tigre"), "screen");
+                Assert.StartsWith("== FichaOfertaPage", ficha);
+                Assert.Contains("Vaso de leche de tigre con cancha.", ficha);
+                Assert.DoesNotContain("pago-visa", ficha);
+                Assert.DoesNotContain("(loading)", ficha);
+
+                PhoneSession.BackendDown();
+                home = s.Run("back", "answer OK", "screen");
+                ficha = s.Run("tap " + Row(home, "Leche de tigre"), "screen");
+                Assert.Contains("== dialog: Errores", ficha);
+                ficha = s.Run("answer OK", "screen");
+                Assert.StartsWith("== FichaOfertaPage", ficha);
+                Assert.DoesNotContain("(loading)", ficha);
+            }
+        }
+
+        [Fact]
         public void SavedTabsShowCardsWithoutEndedOffersOpenThemAndRemoveThem()
         {
             using (var s = new PhoneSession())

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using PhoneStub;
 using Rentatia.Server;
 using Xunit;
@@ -16,6 +20,7 @@ namespace Rentatia.Tests
         public readonly RunningServer Server;
         public readonly string DataDir = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
         public Handset Phone;
+        readonly List<TcpListener> fakes = new List<TcpListener>();
 
         public PhoneSession(bool backend = true)
         {
@@ -48,9 +53,38 @@ namespace Rentatia.Tests
             throw new Exception("nothing touchable near " + text);
         }
 
+        /// <summary>From now on the app's requests are refused, as with no network.</summary>
+        public static void BackendDown() => HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+
+        /// <summary>From now on the app's backend answers each request line with reply's body, or 500 where reply gives null.</summary>
+        public void FakeBackend(Func<string, string> reply)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            fakes.Add(listener);
+            Task.Run(async () =>
+            {
+                while (true)
+                    using (var client = await listener.AcceptTcpClientAsync())
+                    using (var stream = client.GetStream())
+                    {
+                        var reader = new StreamReader(stream);
+                        var body = reply(await reader.ReadLineAsync());
+                        while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
+                        var bytes = Encoding.UTF8.GetBytes(body ?? "");
+                        var head = Encoding.ASCII.GetBytes((body == null ? "HTTP/1.1 500 Internal Server Error" : "HTTP/1.1 200 OK")
+                            + "\r\nContent-Type: application/json\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
+                        await stream.WriteAsync(head, 0, head.Length);
+                        await stream.WriteAsync(bytes, 0, bytes.Length);
+                    }
+            });
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+        }
+
         public void Dispose()
         {
             Run("back", "back", "back", "back");
+            fakes.ForEach(f => f.Stop());
             Server?.Dispose();
             try { Directory.Delete(DataDir, true); } catch { }
         }

@@ -85,6 +85,28 @@ namespace Rentatia.Tests
                 d = Tap(s, d, "2 ofertas activas");
                 Assert.DoesNotContain("35% en wantanes", d);
                 Assert.StartsWith("== FichaOfertaPage", Tap(s, d, "Arroz chaufa especial"));
+
+                // An offer with no price text still gets its row, with an empty price.
+                Assert.NotNull(CustomLayout.GetOferta(new OfertaViewModel { Cabecera = "Sin precio", OfertaEconomica = "", ImagenPrincipal = new ImagenAppViewModel { Url = "http://rentatia.example/images/a.jpg" } }, 0));
+            }
+        }
+
+        [Fact]
+        public void RestaurantPagesSayWhenTheBackendFails()
+        {
+            using (var s = new PhoneSession())
+            {
+                var list = Restaurants(s);
+                PhoneSession.BackendDown();
+                var d = Tap(s, list, "Chifa Dragón Dorado");
+                Assert.StartsWith("== FichaRestaurantePage", d);
+                Assert.Contains("== dialog: Errores", d);
+                Assert.DoesNotContain("(loading)", s.Run("answer OK", "screen"));
+
+                list = s.Run("back", "screen");
+                Assert.StartsWith("== BusquedaPorRestaurant", list);
+                Assert.Contains("== dialog: Errores", list);
+                Assert.DoesNotContain("(loading)", s.Run("answer OK", "screen"));
             }
         }
 

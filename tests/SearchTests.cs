@@ -170,6 +170,23 @@ namespace Rentatia.Tests
         }
 
         [Fact]
+        public void SearchAndItsListsStayOpenWhenTheBackendFails()
+        {
+            using (var s = new PhoneSession())
+            {
+                var screen = OpenSearch(s);
+                PhoneSession.BackendDown();
+                Assert.StartsWith("== BuscarCiudadPage", Tap(s, screen, "¿En qué Ciudad?"));
+                Assert.StartsWith("== BuscarDistritoPage", Tap(s, s.Run("back", "screen"), "¿En qué Distrito?"));
+                // Clearing reloads the food types and services, which fail now.
+                screen = Tap(s, s.Run("back", "screen"), "Borrar Parámetros");
+                Assert.StartsWith("== BusquedaPorOfertaPage", screen);
+                Assert.Contains("== dialog: Errores", screen);
+                Assert.DoesNotContain("(loading)", s.Run("answer OK", "screen"));
+            }
+        }
+
+        [Fact]
         public void SearchMapZoomFollowsTheDistanceBuckets()
         {
             var page = RuntimeHelpers.GetUninitializedObject(typeof(BusquedaPorOfertaPage));

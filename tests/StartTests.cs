@@ -32,6 +32,7 @@ namespace Rentatia.Tests
                 Assert.Contains("== HomePage", screen);
                 Assert.Contains("Cevichería El Muelle", screen);
                 Assert.Contains("Acaba en", screen);
+                Assert.Same(Phone.CurrentActivity, Rentatia.Droid.MainActivity.CurrentActivity);
             }
         }
 
@@ -131,6 +132,23 @@ namespace Rentatia.Tests
                 Assert.Equal("105", Phone.CurrentActivity.Intent.Extras.GetString("oferta"));
                 Assert.Same(favourites, App.ofertaFavList);
                 Assert.DoesNotContain("== notification", screen);
+            }
+        }
+
+        [Fact]
+        public void ANewerMessageAndADataOnlyMessageOpenTheAppWithTheirOwnData()
+        {
+            using (var s = new PhoneSession())
+            {
+                s.StartHome();
+                s.Run("push Uno|Primera|oferta=101", "push Dos|Segunda|oferta=102", "open");
+                Assert.Equal("102", Phone.CurrentActivity.Intent.Extras.GetString("oferta"));
+
+                var message = new Firebase.Messaging.RemoteMessage(null, new System.Collections.Generic.Dictionary<string, string> { ["oferta"] = "103" });
+                Phone.MainThread.Send(_ => new FCMClient.MyFirebaseMessagingService().OnMessageReceived(message), null);
+                Assert.Contains("== notification:  |  (icon flag)", s.Run("screen"));
+                Assert.Contains("== HomePage", s.Run("open", "screen"));
+                Assert.Equal("103", Phone.CurrentActivity.Intent.Extras.GetString("oferta"));
             }
         }
     }
