@@ -12,7 +12,7 @@ namespace Rentatia
 {
     public partial class App : Application
     {
-        private const string USUARIOTMETHOD = "api/v1/usuario";
+        private const string USUARIOMETHOD = "api/v1/usuario";
         public static Dictionary<int, int> ofertaFavList;
         public static Dictionary<int, int> ofertaRestList;
         public static List<int> ofertaNotifica;
@@ -81,7 +81,7 @@ namespace Rentatia
                 if (Settings.Guid != string.Empty)
                 {
                     System.Console.WriteLine("GUID : " + Settings.Guid);
-                    var response = await RestService.CallRest(USUARIOTMETHOD, "Guid=" + Settings.Guid, true);
+                    var response = await RestService.CallRest(USUARIOMETHOD, "Guid=" + Settings.Guid, true);
                     var users = JsonConvert.DeserializeObject<List<UsuarioViewModel>>(response);
 
                     if (users.Count > 0)
@@ -91,7 +91,7 @@ namespace Rentatia
                         // the new value.
                         users[0].Token = reset ? string.Empty : token;
                         response = JsonConvert.SerializeObject(users[0]);
-                        await RestService.CallRest(USUARIOTMETHOD, response, false);
+                        await RestService.CallRest(USUARIOMETHOD, response, false);
                     }
                 }
                 else
@@ -132,14 +132,14 @@ namespace Rentatia
                     System.Console.WriteLine("Create User");
                     var request = JsonConvert.SerializeObject(user);
 
-                    var result = await RestService.CallRest(USUARIOTMETHOD, request, false);
+                    var result = await RestService.CallRest(USUARIOMETHOD, request, false);
 
                     // An empty reply from the create call counts as success. Anything else clears
                     // the stored Guid and id, so the next start registers again under a fresh
                     // Guid.
                     if (result == string.Empty)
                     {
-                        var response = await RestService.CallRest(USUARIOTMETHOD, "Guid=" + guid.ToString(), true);
+                        var response = await RestService.CallRest(USUARIOMETHOD, "Guid=" + guid.ToString(), true);
                         // Indexing an empty list throws and lands in the catch. Settings.UsuarioId
                         // stays -1, so the next start registers again.
                         UsuarioViewModel usuario = JsonConvert.DeserializeObject<List<UsuarioViewModel>>(response)[0];

@@ -32,7 +32,7 @@ namespace Rentatia
             // The continuation runs off the UI thread, so the list is assigned and shown through
             // BeginInvokeOnMainThread. It runs only when the request succeeded; after a failed one
             // the list stays empty.
-            GetRestaurantes().ContinueWith(p =>
+            GetCiudades().ContinueWith(p =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -80,12 +80,12 @@ namespace Rentatia
             }
         }
 
-        private const string GETMAPPOINTMETHOD = "api/v1/ciudad";
-        async Task<List<CiudadViewModel>> GetRestaurantes()
+        private const string GETCIUDADMETHOD = "api/v1/ciudad";
+        async Task<List<CiudadViewModel>> GetCiudades()
         {
             // Empty body; the third argument is passed as true. The reply is a JSON array of
             // cities.
-            string lsJsonResult = await RestService.CallRest(GETMAPPOINTMETHOD, string.Empty, true);
+            string lsJsonResult = await RestService.CallRest(GETCIUDADMETHOD, string.Empty, true);
             return JsonConvert.DeserializeObject<List<CiudadViewModel>>(lsJsonResult);
         }
     }

@@ -32,7 +32,7 @@ namespace Rentatia
             // The continuation runs off the UI thread, so the list is assigned and shown through
             // BeginInvokeOnMainThread. It runs only when the request succeeded; after a failed one
             // the list stays empty.
-            GetRestaurantes().ContinueWith(p =>
+            GetDistritos().ContinueWith(p =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -80,12 +80,12 @@ namespace Rentatia
             }
         }
 
-        private const string GETMAPPOINTMETHOD = "api/v1/distrito";
-        async Task<List<DistritoViewModel>> GetRestaurantes()
+        private const string GETDISTRITOMETHOD = "api/v1/distrito";
+        async Task<List<DistritoViewModel>> GetDistritos()
         {
             // Empty body; the third argument is passed as true. The reply is a JSON array of
             // districts.
-            string lsJsonResult = await RestService.CallRest(GETMAPPOINTMETHOD, string.Empty, true);
+            string lsJsonResult = await RestService.CallRest(GETDISTRITOMETHOD, string.Empty, true);
             return JsonConvert.DeserializeObject<List<DistritoViewModel>>(lsJsonResult);
         }
     }

@@ -15,7 +15,7 @@ namespace Rentatia
 {
 	public partial class BusquedaPorRestaurant : CustomBasePage
 	{
-		private const string GETMAPPOINTMETHOD = "api/v1/restaurante";
+		private const string GETRESTAURANTEMETHOD = "api/v1/restaurante";
 
 		IList<RestauranteViewModel> listaDatos = new List<RestauranteViewModel>();
 
@@ -100,7 +100,7 @@ namespace Rentatia
 
 		async Task<List<RestauranteViewModel>> GetRestaurantes()
 		{
-			var result = await RestService.CallRest(GETMAPPOINTMETHOD, String.Empty, true);
+			var result = await RestService.CallRest(GETRESTAURANTEMETHOD, String.Empty, true);
 			return JsonConvert.DeserializeObject<List<RestauranteViewModel>>(result);
 		}
 

@@ -18,7 +18,7 @@ namespace Rentatia
 {
     public partial class HomePage : CustomBasePage
     {
-        const string GETOFERTATMETHOD = "api/v1/oferta";
+        const string GETOFERTAMETHOD = "api/v1/oferta";
         const string GETMAPPOINTMETHOD = "api/v1/oferta";
         const string GETTIPOCOMIDAMETHOD = "api/v1/restaurante_tipocomida";
         const string GETSERVICIOMETHOD = "api/v1/restaurante_servicio";
@@ -205,7 +205,7 @@ namespace Rentatia
                 var lat = App.lat.ToString().Replace(",", ".");
                 var lng = App.lng.ToString().Replace(",", ".");
 
-                var data = await RestService.CallRest(GETOFERTATMETHOD, "latitud=" + lat + "&longitud=" + lng, true);
+                var data = await RestService.CallRest(GETOFERTAMETHOD, "latitud=" + lat + "&longitud=" + lng, true);
                 var list = JsonConvert.DeserializeObject<List<OfertaViewModel>>(data).ToList();
 
                 // Offers whose deadline has passed are dropped on every refresh, because the list
@@ -272,7 +272,7 @@ namespace Rentatia
 
         async Task<List<OfertaViewModel>> GetOfertasAll()
         {
-            var data = await RestService.CallRest(GETOFERTATMETHOD, string.Empty, true);
+            var data = await RestService.CallRest(GETOFERTAMETHOD, string.Empty, true);
             var list = JsonConvert.DeserializeObject<List<OfertaViewModel>>(data);
 
             return list;

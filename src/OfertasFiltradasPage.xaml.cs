@@ -12,7 +12,7 @@ namespace Rentatia
 {
     public partial class OfertasFiltradasPage : CustomBasePage
     {
-        const string GETOFERTATMETHOD = "api/v1/oferta";
+        const string GETOFERTAMETHOD = "api/v1/oferta";
         const string GETMAPPOINTMETHOD = "api/v1/oferta";
         const string GETTIPOCOMIDAMETHOD = "api/v1/restaurante_tipocomida";
         const string GETSERVICIOMETHOD = "api/v1/restaurante_servicio";
@@ -71,7 +71,7 @@ namespace Rentatia
         {
             // Coordinates are formatted with six decimals and any comma is swapped for a dot, so a
             // culture that uses a decimal comma still sends "40.416775" rather than "40,416775".
-            var myJsonResponse = await RestService.CallRest(GETOFERTATMETHOD, "latitud=" + App.lat.ToString("N6").Replace(",", ".") + "&longitud=" + App.lng.ToString("N6").Replace(",", "."), true);
+            var myJsonResponse = await RestService.CallRest(GETOFERTAMETHOD, "latitud=" + App.lat.ToString("N6").Replace(",", ".") + "&longitud=" + App.lng.ToString("N6").Replace(",", "."), true);
             var response = JsonConvert.DeserializeObject<List<OfertaViewModel>>(myJsonResponse);
             return response;
         }
