@@ -390,8 +390,8 @@ namespace Rentatia
 
         async System.Threading.Tasks.Task GetServicios()
         {
-            var serviciosList = (await RestService.CallRest(GETSERVICIOMETHOD, string.Empty, true));
-            var allServicios = JsonConvert.DeserializeObject<List<ServicioViewModel>>(serviciosList).ToList();
+            var serviciosJson = await RestService.CallRest(GETSERVICIOMETHOD, string.Empty, true);
+            var allServicios = JsonConvert.DeserializeObject<List<ServicioViewModel>>(serviciosJson).ToList();
             StackLayout stackCont2 = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal,
@@ -399,15 +399,15 @@ namespace Rentatia
                 Spacing = 0,
                 HeightRequest = 50,
             };
-            foreach (var list in allServicios)
+            foreach (var servicio in allServicios)
             {
                 Image iconServicio = new Image();
                 // Service icon URLs carry "-on-". A selected service is shown with "-check-" and
                 // an unselected one with "-off-".
-                if (listServicios.Contains(list.Id))
-                    iconServicio.Source = list.Icono.Url.Replace("-on-", "-check-");
+                if (listServicios.Contains(servicio.Id))
+                    iconServicio.Source = servicio.Icono.Url.Replace("-on-", "-check-");
                 else
-                    iconServicio.Source = list.Icono.Url.Replace("-on-", "-off-");
+                    iconServicio.Source = servicio.Icono.Url.Replace("-on-", "-off-");
                 iconServicio.WidthRequest = 45;
                 iconServicio.HeightRequest = 45;
                 iconServicio.VerticalOptions = LayoutOptions.End;
@@ -416,14 +416,14 @@ namespace Rentatia
                     WidthRequest = 5,
                 };
                 var iconCheck = new TapGestureRecognizer();
-                iconCheck.CommandParameter = list.Id;
+                iconCheck.CommandParameter = servicio.Id;
                 iconCheck.Tapped += (sender, e) => 
                 {
                     // Reads back the URL set above. The selection state is derived only from
                     // whether the file name contains "-off-".
                     var uri = ((UriImageSource)iconServicio.Source).Uri;
                     string fileName = Path.GetFileName(uri.LocalPath);
-                    // The service id comes from the recognizer's CommandParameter, set to list.Id
+                    // The service id comes from the recognizer's CommandParameter, set to servicio.Id
                     // when the icon was created.
                     int id = Convert.ToInt32(((TappedEventArgs)e).Parameter);
                     if (fileName.Contains("-off-"))
@@ -458,8 +458,8 @@ namespace Rentatia
         async System.Threading.Tasks.Task GetTipoComida()
         {            
             int count = 0;
-            var tiposList = (await RestService.CallRest(GETTIPOCOMIDAMETHOD, string.Empty, true));
-            var allTipos = JsonConvert.DeserializeObject<List<TipoComidaViewModel>>(tiposList).ToList();
+            var tiposJson = await RestService.CallRest(GETTIPOCOMIDAMETHOD, string.Empty, true);
+            var allTipos = JsonConvert.DeserializeObject<List<TipoComidaViewModel>>(tiposJson).ToList();
             StackLayout stackCont1 = new StackLayout()
             {
                 Orientation = StackOrientation.Vertical,
@@ -471,23 +471,23 @@ namespace Rentatia
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 HeightRequest = 30,
             };
-            foreach (var list in allTipos)
+            foreach (var tipo in allTipos)
             {
                 bool checkValue = false;
 				// A food type already in listTipoComida starts checked. It keeps its original
 				// "-on-" icon, while unchecked ones use "-off-".
-				if (listTipoComida.Contains(list.Id))
+				if (listTipoComida.Contains(tipo.Id))
                 {
                     checkValue = true;
                 }
-                if (list.Icono != null)
+                if (tipo.Icono != null)
                 {
                     string icon = string.Empty;
                     if (checkValue)
-                        icon = list.Icono.Url;
+                        icon = tipo.Icono.Url;
                     else
-                        icon = list.Icono.Url.Replace("-on-", "-off-");                    
-                    ButtonCheck bCheck = new ButtonCheck(list.Id, list.Nombre, icon, checkValue);
+                        icon = tipo.Icono.Url.Replace("-on-", "-off-");                    
+                    ButtonCheck bCheck = new ButtonCheck(tipo.Id, tipo.Nombre, icon, checkValue);
                     bCheck.Check_Tapped += Tipo_Check_Tapped;
                     stackCont2.Children.Add(bCheck);
                 }
@@ -505,7 +505,7 @@ namespace Rentatia
                     };
                     count = 0;
                 }
-                else if (list.Icono != null)
+                else if (tipo.Icono != null)
                 {
                     count++;
                 }

@@ -176,10 +176,10 @@ namespace Rentatia
 
 			stack.Children.Add(logoFav);
 
-			var f = new TapGestureRecognizer();
-			f.SetBinding(TapGestureRecognizer.CommandParameterProperty, "Id");
+			var tapFavorito = new TapGestureRecognizer();
+			tapFavorito.SetBinding(TapGestureRecognizer.CommandParameterProperty, "Id");
 
-			f.Tapped += async (s, e) =>
+			tapFavorito.Tapped += async (s, e) =>
 			{
 				// The current icon file decides whether a tap removes or adds the favourite, so
 				// the file names here must match the converter's output.
@@ -220,10 +220,10 @@ namespace Rentatia
 				MessagingCenter.Send((App)Application.Current, "favorito");
 			};
 
-			logoFav.GestureRecognizers.Add(f);
+			logoFav.GestureRecognizers.Add(tapFavorito);
 			// The recognizer is on both the icon and its wrapper, so taps on the padding around
 			// the heart also count.
-			stack.GestureRecognizers.Add(f);
+			stack.GestureRecognizers.Add(tapFavorito);
 
 			var lblTitulo = new CustomLabel
 			{

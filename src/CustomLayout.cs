@@ -126,7 +126,7 @@ namespace Rentatia
                 pricerestLabelLayout.Children.Add(pricerestLabel2);
             }
 
-            var pricefram = new CustomFrame()
+            var priceFrame = new CustomFrame()
             {
                 HeightRequest = 40,
                 WidthRequest = 60,
@@ -202,7 +202,7 @@ namespace Rentatia
             // Columns: 0 is the image, 1 is the time and name, 2 is the price tag.
             grid.Children.Add(iconImage, 0, 0);
             grid.Children.Add(layoutinfo, 1, 0);
-            grid.Children.Add(pricefram, 2, 0);
+            grid.Children.Add(priceFrame, 2, 0);
 
             // The header strip goes above the grid.
             layout.Children.Add(layoutNombreTime);

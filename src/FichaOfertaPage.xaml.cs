@@ -475,8 +475,8 @@ namespace Rentatia
         {
             // One recognizer is shared by all open days. Only days with a schedule get it, so days
             // without one stay untappable here.
-            TapGestureRecognizer tapDiaCerrado = new TapGestureRecognizer();
-            tapDiaCerrado.Tapped += (object sender, EventArgs e) =>
+            TapGestureRecognizer tapDiaAbierto = new TapGestureRecognizer();
+            tapDiaAbierto.Tapped += (object sender, EventArgs e) =>
             {
                 LimpiaDias();
                 var dia = ((CustomLabel)sender).Text;
@@ -528,39 +528,39 @@ namespace Rentatia
                 {
                     case DayOfWeek.Monday:
                         lblLun.TextColor = Color.FromHex("#794EC4");
-                        lblLun.GestureRecognizers.Add(tapDiaCerrado);
+                        lblLun.GestureRecognizers.Add(tapDiaAbierto);
                         // At load, the open or closed line and the hours text come only from
                         // today's entry. Other days are just coloured.
                         AbiertoAhora(lblLun, DayOfWeek.Monday, h.Apertura, h.Cierre, selDiaActual:selDiaActual);
                         break;
                     case DayOfWeek.Tuesday:
                         lblMar.TextColor = Color.FromHex("#794EC4");
-                        lblMar.GestureRecognizers.Add(tapDiaCerrado);
+                        lblMar.GestureRecognizers.Add(tapDiaAbierto);
                         AbiertoAhora(lblMar, DayOfWeek.Tuesday, h.Apertura, h.Cierre, selDiaActual: selDiaActual);
                         break;
                     case DayOfWeek.Wednesday:
                         lblMie.TextColor = Color.FromHex("#794EC4");
-                        lblMie.GestureRecognizers.Add(tapDiaCerrado);
+                        lblMie.GestureRecognizers.Add(tapDiaAbierto);
                         AbiertoAhora(lblMie, DayOfWeek.Wednesday, h.Apertura, h.Cierre, selDiaActual: selDiaActual);
                         break;
                     case DayOfWeek.Thursday:
                         lblJue.TextColor = Color.FromHex("#794EC4");
-                        lblJue.GestureRecognizers.Add(tapDiaCerrado);
+                        lblJue.GestureRecognizers.Add(tapDiaAbierto);
                         AbiertoAhora(lblJue, DayOfWeek.Thursday, h.Apertura, h.Cierre, selDiaActual: selDiaActual);
                         break;
                     case DayOfWeek.Friday:
                         lblVie.TextColor = Color.FromHex("#794EC4");
-                        lblVie.GestureRecognizers.Add(tapDiaCerrado);
+                        lblVie.GestureRecognizers.Add(tapDiaAbierto);
                         AbiertoAhora(lblVie, DayOfWeek.Friday, h.Apertura, h.Cierre, selDiaActual: selDiaActual);
                         break;
                     case DayOfWeek.Saturday:
                         lblSab.TextColor = Color.FromHex("#794EC4");
-                        lblSab.GestureRecognizers.Add(tapDiaCerrado);
+                        lblSab.GestureRecognizers.Add(tapDiaAbierto);
                         AbiertoAhora(lblSab, DayOfWeek.Saturday, h.Apertura, h.Cierre, selDiaActual: selDiaActual);
                         break;
                     case DayOfWeek.Sunday:
                         lblDom.TextColor = Color.FromHex("#794EC4");
-                        lblDom.GestureRecognizers.Add(tapDiaCerrado);
+                        lblDom.GestureRecognizers.Add(tapDiaAbierto);
                         AbiertoAhora(lblDom, DayOfWeek.Sunday, h.Apertura, h.Cierre, selDiaActual: selDiaActual);
                         break;
                     default:

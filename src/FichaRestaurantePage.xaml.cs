@@ -98,8 +98,8 @@ namespace Rentatia
             };
             lblWeb.GestureRecognizers.Add(tapWeb);
 
-            var tapMail = new TapGestureRecognizer();
-            tapMail.Tapped += (s, e) =>
+            var tapTelefono = new TapGestureRecognizer();
+            tapTelefono.Tapped += (s, e) =>
             {
                 try
                 {
@@ -112,7 +112,7 @@ namespace Rentatia
                     Console.WriteLine(ex.Message);
                 }
             };
-            lblTelefono.GestureRecognizers.Add(tapMail);
+            lblTelefono.GestureRecognizers.Add(tapTelefono);
 
             // The heart icon shows the favourite state from App.ofertaRestList, which is keyed by
             // restaurant id.

@@ -131,9 +131,7 @@ namespace Rentatia
             var lista = JsonConvert.DeserializeObject<List<FavoritosViewModel>>(resp);
 
             // Only the current user's favorites are kept.
-            var listaSilter = lista.Where(f => f.Usuario.Id == App.UsuarioId).ToList();
-
-            return listaSilter;
+            return lista.Where(f => f.Usuario.Id == App.UsuarioId).ToList();
         }
 
         public static async Task<bool> PostFavorito(FavoritosViewModel favorito)

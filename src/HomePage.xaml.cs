@@ -153,14 +153,14 @@ namespace Rentatia
         {
             try
             {
-                var curPosition = CrossGeolocator.Current;
-                curPosition.DesiredAccuracy = 1000;
+                var locator = CrossGeolocator.Current;
+                locator.DesiredAccuracy = 1000;
 
                 // Gps becomes 1 only after a successful fix. Before that, a disabled GPS is not an
                 // error and the query uses the stored coordinates.
                 if (Settings.Gps == 1)
                 {
-                    if (!curPosition.IsGeolocationAvailable || !curPosition.IsGeolocationEnabled)
+                    if (!locator.IsGeolocationAvailable || !locator.IsGeolocationEnabled)
                     {
                         await DisplayAlert("Error", "La geolocalización no está habilitada en el dispositivo.", "Aceptar");
                         return;
@@ -192,7 +192,7 @@ namespace Rentatia
 
                     if (status == PermissionStatus.Granted)
                     {
-                        var position = await curPosition.GetPositionAsync(null, null, false);
+                        var position = await locator.GetPositionAsync(null, null, false);
                         App.lat = position.Latitude;
                         App.lng = position.Longitude;
                         Settings.Gps = 1;

@@ -34,7 +34,7 @@ namespace Rentatia
             Helper.ConfigurarBotonera(new string[] { "imgNews", "imgOffer", "", "imgRest", "imgFav" }, this);
             FillMapPoints(soloHoy);
             // Exposes this instance statically so other code can reach ShowBottomPin and
-            // HideBottonPin.
+            // HideBottomPin.
             locationPageInstance = this;
 
 
@@ -189,7 +189,7 @@ namespace Rentatia
             return JsonConvert.DeserializeObject<List<OfertaViewModel>>(result);
         }
 
-        public void HideBottonPin()
+        public void HideBottomPin()
         {
             literalContainer.IsVisible = false;
             listHome.ItemsSource = null;
@@ -226,7 +226,7 @@ namespace Rentatia
             // On Android the bottom list is hidden before navigating to the offer page.
             if (Device.RuntimePlatform == "Android")
             {
-                HideBottonPin();
+                HideBottomPin();
             }
             Navigation.PushAsync(new FichaOfertaPage(((OfertaViewModel)e.SelectedItem).Id));
 

@@ -503,7 +503,7 @@ namespace Rentatia
 
                         // Only the left corners are rounded, since the right side meets the card's
                         // edge.
-                        var pricefram = new CustomFrame
+                        var priceFrame = new CustomFrame
                         {
                             BackgroundColor = Color.FromHex("#784dc3"),
                             Padding = 0,
@@ -528,7 +528,7 @@ namespace Rentatia
                         // The 60x40 price badge is flush with the right edge, and its top is 112
                         // units above the bottom. In a 205-unit row it spans 93 to 133, straddling
                         // the foot of the 130-high image.
-                        stack.Children.Add(pricefram,
+                        stack.Children.Add(priceFrame,
                             Constraint.RelativeToParent(parent => { return parent.Width - 60; }),
                             Constraint.RelativeToParent(parent => { return parent.Height - 112; }),
                             Constraint.Constant(60),

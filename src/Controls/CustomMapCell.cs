@@ -135,7 +135,7 @@ namespace Rentatia.Controls
             };
             tercerStack.Children.Add(image);
 
-            var datanciaCercana = new CustomLabel
+            var distanciaCercana = new CustomLabel
             {
                 Text = Helper.MtsToKM(oferta.Distancia),// "800 mts",
                 FontFamily = "Montserrat-Light",
@@ -143,7 +143,7 @@ namespace Rentatia.Controls
                 FontSize = 13
             };
 
-            tercerStack.Children.Add(datanciaCercana);
+            tercerStack.Children.Add(distanciaCercana);
 
             // The discount badge sits last in the horizontal row, to the right of the text.
             principal.Children.Add(TakeDto(oferta));

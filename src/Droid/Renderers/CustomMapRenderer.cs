@@ -255,7 +255,7 @@ namespace Rentatia.Droid.Renderers
                     
                     }
                     // The bottom panel is hidden whenever a previous highlight is cleared.
-                    LocationPage.locationPageInstance.HideBottonPin();
+                    LocationPage.locationPageInstance.HideBottomPin();
                 }
                 
                 if(!e.Marker.Equals(prevMarker)){
