@@ -25,7 +25,7 @@ namespace Rentatia
             listSearch.ItemTemplate = new DataTemplate(typeof(TextCell));
             listSearch.ItemTemplate.SetBinding(TextCell.TextProperty, "Nombre");
             listSearch.ItemTemplate.SetBinding(TextCell.TextColorProperty, "TextColor");
-            listSearch.ItemSelected += ListSearch_ItemSelected; ;
+            listSearch.ItemSelected += ListSearch_ItemSelected;
             TapGestureRecognizer backGesture = new TapGestureRecognizer();
             backGesture.Tapped += delegate { Navigation.PopAsync(); };
             imgBack.GestureRecognizers.Add(backGesture);

@@ -131,7 +131,7 @@ namespace Rentatia
                 direccionStack.IsVisible = !swOfertasCerca.IsToggled;
             };
 
-            RangeSliderDistancia.FormatLabel = new Func<Xamarin.RangeSlider.Common.Thumb, float, string>((x, y) => FormatDistancia(x, y));
+            RangeSliderDistancia.FormatLabel = FormatDistancia;
 
             RangeSlider.FormatLabel = FormatPrecios;
             swPrecio.Toggled += (s, e) => 
@@ -143,7 +143,7 @@ namespace Rentatia
                     RangeSlider.MinThumbHidden = true;
                     RangeSlider.MaxThumbHidden = false;
                     lblPrecio.Text = "Descuento";
-                    RangeSlider.FormatLabel = new Func<Xamarin.RangeSlider.Common.Thumb, float, string>((x, y) => FormatDescuentos(x, y));
+                    RangeSlider.FormatLabel = FormatDescuentos;
                     RangeSlider.LowerValue = 0;
                     RangeSlider.UpperValue = 5;
                     RangeSlider.MinimumValue = 0;
@@ -156,7 +156,7 @@ namespace Rentatia
                     RangeSlider.MinThumbHidden = false;
                     RangeSlider.MaxThumbHidden = false;
                     lblPrecio.Text = "Precio";
-                    RangeSlider.FormatLabel = new Func<Xamarin.RangeSlider.Common.Thumb, float, string>((x, y) => FormatPrecios(x, y));
+                    RangeSlider.FormatLabel = FormatPrecios;
                     RangeSlider.LowerValue = (float)App.precioMin;
                     RangeSlider.UpperValue = (float)App.precioMax;
                     RangeSlider.MinimumValue = (float)App.precioMin;

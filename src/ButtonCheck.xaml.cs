@@ -20,7 +20,7 @@ namespace Rentatia
         public ButtonCheck(int id, string texto, string imagen, bool check = false)
         {
             InitializeComponent();
-            frame.HasShadow = Device.RuntimePlatform == "Android" ? true : false;
+            frame.HasShadow = Device.RuntimePlatform == Device.Android;
             tipocomidaID = id;
             labelTipo.Text = texto;
             iconTipo.Source = imagen;

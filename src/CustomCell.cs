@@ -49,7 +49,7 @@ namespace Rentatia
             CustomLabel lblCity = new CustomLabel();
 
             // The photo is shown as a 60x60 cropped square with rounded corners.
-            imgRest.Source = (ImageSource)Metodos.StringToUriConverter(((OfertaViewModel)oferta).ImagenPrincipal.Url, null);
+            imgRest.Source = Metodos.StringToUriConverter(oferta.ImagenPrincipal.Url, null);
             imgRest.HeightRequest = 60;
             imgRest.WidthRequest = 60;
             imgRest.Aspect = Aspect.AspectFill;
@@ -58,7 +58,7 @@ namespace Rentatia
             imgPin.WidthRequest = 7;
 
             // The heart's first image comes from whether this offer's Id is in App.ofertaFavList.
-            favorito.Source = (ImageSource)Metodos.FavoritoToStringConverter(((OfertaViewModel)oferta).Id, App.ofertaFavList);
+            favorito.Source = Metodos.FavoritoToStringConverter(oferta.Id, App.ofertaFavList);
             favorito.WidthRequest = 21;
             var optionsFavorito = new StackLayout
             {
@@ -128,12 +128,12 @@ namespace Rentatia
             lblTiempo.FontSize = 14;
             lblTiempo.VerticalTextAlignment = TextAlignment.End;
 
-            lblCity.Text = ((OfertaViewModel)oferta).RestauranteOferta.Ciudad_Distrito;
+            lblCity.Text = oferta.RestauranteOferta.Ciudad_Distrito;
             lblCity.FontFamily = "Montserrat-Regular";
             lblCity.TextColor = Color.FromHex("#9CA9B2");
             lblCity.FontSize = 13;
 
-            lblOferta.Text = ((OfertaViewModel)oferta).Cabecera;
+            lblOferta.Text = oferta.Cabecera;
             lblOferta.FontFamily = "Montserrat-Light";
             lblOferta.TextColor = Color.FromHex("#000000");
             lblOferta.FontSize = 15;
@@ -147,7 +147,7 @@ namespace Rentatia
             // first line, the second part the second line, and any further parts are not shown.
             // Example: "<s>20€</s><br>15€" gives ["<s>20€</s>", "15€"]: 20€ struck through in
             // lilac above a white 15€. Text with no part gives one empty line.
-            var desc = ((OfertaViewModel)oferta).OfertaEconomica.Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
+            var desc = oferta.OfertaEconomica.Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
             if (desc.Length == 0)
                 desc = new[] { string.Empty };
             StackLayout stackPrice = new StackLayout
@@ -206,10 +206,10 @@ namespace Rentatia
 
             // Names longer than 28 characters are cut to 28 plus "...". A 30-character name shows
             // as 31 characters.
-            if (((OfertaViewModel)oferta).RestauranteOferta.Nombre.Length > 28)
-                lblRestaurante.Text = ((OfertaViewModel)oferta).RestauranteOferta.Nombre.Substring(0, 28) + "...";
+            if (oferta.RestauranteOferta.Nombre.Length > 28)
+                lblRestaurante.Text = oferta.RestauranteOferta.Nombre.Substring(0, 28) + "...";
             else
-                lblRestaurante.Text = ((OfertaViewModel)oferta).RestauranteOferta.Nombre;
+                lblRestaurante.Text = oferta.RestauranteOferta.Nombre;
             lblRestaurante.FontFamily = "Montserrat-Regular";
             lblRestaurante.TextColor = Color.FromHex("#000000");
             lblRestaurante.FontSize = 20;

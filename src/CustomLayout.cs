@@ -148,13 +148,6 @@ namespace Rentatia
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
 
-            var tmplayout2 = new StackLayout()
-            {
-                Orientation = StackOrientation.Horizontal,
-                HorizontalOptions = LayoutOptions.Start,
-                VerticalOptions = LayoutOptions.CenterAndExpand
-            };
-
             //LayoutNombreTime
             var layoutNombreTime = new StackLayout()
             {

@@ -127,19 +127,18 @@ namespace Rentatia
                 // adding, the entry is not inserted here; it is left for ActualizarFavoritos to
                 // fill after the post. When removing, the entry is deleted locally once the call
                 // returns.
-                var id = ofertaId;
-                if (!App.ofertaFavList.ContainsKey(id))
+                if (!App.ofertaFavList.ContainsKey(ofertaId))
                 {
-                    await Helper.PostFavorito(new FavoritosViewModel { DeleteMark = false, Oferta = new OfertaViewModel { Id = id }, Usuario = new UsuarioViewModel { Id = App.UsuarioId } });
+                    await Helper.PostFavorito(new FavoritosViewModel { DeleteMark = false, Oferta = new OfertaViewModel { Id = ofertaId }, Usuario = new UsuarioViewModel { Id = App.UsuarioId } });
                     imgFavorito.Source = "icon_heart_whiteall.png";
 
                     await Helper.ActualizarFavoritos();
                 }
                 else
                 {
-                    await Helper.DeleteFavorito(App.ofertaFavList[id]);
+                    await Helper.DeleteFavorito(App.ofertaFavList[ofertaId]);
                     imgFavorito.Source = "icon_heart_white.png";
-                    App.ofertaFavList.Remove(id);
+                    App.ofertaFavList.Remove(ofertaId);
                 }
 
 
@@ -618,7 +617,7 @@ namespace Rentatia
                 //Añado un frame exterior al stack con el ancho del contenido
                 var frameStyle = new Frame();
                 // The frame shadow is turned on only on Android.
-                frameStyle.HasShadow = Device.RuntimePlatform == "Android" ? true : false;
+                frameStyle.HasShadow = Device.RuntimePlatform == Device.Android;
                 frameStyle.Padding = new Thickness(10, 2, 1, 2);
                 frameStyle.Content = newStack;
                 frameStyle.BorderColor = Color.FromHex("794EC4");

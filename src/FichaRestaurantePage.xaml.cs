@@ -134,15 +134,14 @@ namespace Rentatia
             // dictionary, so the counter can update without a reload.
             tapFavorito.Tapped += async (sender, e) =>
             {
-                var id = restauranteId;
-                if (!App.ofertaRestList.ContainsKey(id))
+                if (!App.ofertaRestList.ContainsKey(restauranteId))
                 {
                     await Helper.PostFavorito(new FavoritosViewModel()
                     {
                         DeleteMark = false,
                         Restaurante = new RestauranteViewModel()
                         {
-                            Id = id
+                            Id = restauranteId
                         },
                         Usuario = new UsuarioViewModel()
                         {
@@ -154,9 +153,9 @@ namespace Rentatia
                 }
                 else
                 {
-                    await Helper.DeleteFavorito(App.ofertaRestList[id]);
+                    await Helper.DeleteFavorito(App.ofertaRestList[restauranteId]);
                     imgFavorito.Source = "icon_heart_white.png";
-                    App.ofertaRestList.Remove(id);
+                    App.ofertaRestList.Remove(restauranteId);
                 }
 
                 // Refresh the badge after either branch so it shows the new total.
@@ -608,7 +607,7 @@ namespace Rentatia
                 stack.Children.Add(stackSep);
                 Frame frame = new Frame();
                 // The frame shadow is turned on only on Android.
-                frame.HasShadow = Device.RuntimePlatform == "Android";
+                frame.HasShadow = Device.RuntimePlatform == Device.Android;
                 frame.Padding = new Thickness(10, 2, 0, 2);
                 frame.Content = stack;
                 frame.BorderColor = Color.FromHex("794EC4");
@@ -723,7 +722,7 @@ namespace Rentatia
                 lblDistanciaToPin.Text = "A " + DistanceHelper.GetDistance(App.lat, App.lng, restaurante.Latitud, restaurante.Longitud, 'K').ToString("N1") + " KM";
 
                 // On iOS a standard labelled pin is also added alongside the custom pin list.
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     map.Pins.Clear();
                     map.Pins.Add(new Pin()

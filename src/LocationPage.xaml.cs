@@ -135,7 +135,7 @@ namespace Rentatia
                     });
                     // On iOS the plain Pins collection is rebuilt with one pin per offer, plus the
                     // user's position at index 0.
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         customMap.Pins.Clear();
                         result = result.Where(v => v.TiempoLimite > DateTime.Now).ToList();
@@ -224,7 +224,7 @@ namespace Rentatia
             }
 
             // On Android the bottom list is hidden before navigating to the offer page.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 HideBottomPin();
             }

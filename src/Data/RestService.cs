@@ -38,8 +38,7 @@ namespace Rentatia.Data
                 else
                 {
                     
-                    var json = param;
-                    var content = new StringContent(json, Encoding.UTF8, "application/json"); 
+                    var content = new StringContent(param, Encoding.UTF8, "application/json"); 
                     response = await client.PostAsync(methodUri, content);
                 }
 

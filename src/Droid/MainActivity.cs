@@ -10,7 +10,7 @@ using Android.Gms.Common;
 using Android.Content;
 
 namespace Rentatia.Droid
-{ // 2130903111
+{
 
     /// <summary>
     /// Portrait only; screen size and orientation changes are handled in place, so the activity is
